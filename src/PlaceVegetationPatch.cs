@@ -29,7 +29,7 @@ namespace VelsaZo
 
         private static IEnumerable<MethodBase> TargetMethods()
         {
-            return GetTargetMethods().Cast<MethodBase>();
+            return GetTargetMethods();
         }
 
         /// <summary>
