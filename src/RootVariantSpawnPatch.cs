@@ -68,8 +68,8 @@ namespace VelsaZo
                 // The prefab names are exact and case-sensitive. Every other creature spawns
                 // unaffected.
                 bool targetVanillaPrefab = string.Equals(prefabName, "TentaRoot_wild", StringComparison.Ordinal);
-                bool targetFrostRoot = string.Equals(prefabName, "Aspect_TentaRoot", StringComparison.Ordinal);
-                if (!targetVanillaPrefab && !targetFrostRoot)
+                bool targetAspectPrefab = string.Equals(prefabName, "Aspect_TentaRoot", StringComparison.Ordinal);
+                if (!targetVanillaPrefab && !targetAspectPrefab)
                 {
                     return true;
                 }
